@@ -45,8 +45,6 @@ namespace WFLHTMLCONVERTOR
         //
         protected override void OnStart(string[] args)
         {
-            System.Diagnostics.Debugger.Launch();
-            System.Diagnostics.Debugger.Break();
             if (MiberaMailMsg.EnableSendMsg)
             {
                 // The timer only starts when sending is enabled. Otherwise the service runs but

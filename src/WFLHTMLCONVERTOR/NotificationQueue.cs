@@ -41,6 +41,7 @@ namespace WFLHTMLCONVERTOR
             drNotification["UserName"] = UserName;
             drNotification["BodyTemplate"] = (int)BodyTemplate;
             drNotification["IS_SEND"] = 0;
+            drNotification["CREATION_DATE"] = DateTime.Now;
 
             dsNotification.Tables[0].Rows.Add(drNotification);
         }
@@ -165,7 +166,7 @@ namespace WFLHTMLCONVERTOR
 
                 }
 
-                body = formContent;
+                body += formContent;
 
                 if (MiberaMailMsg.SplitMailBody)
                 {
@@ -504,6 +505,7 @@ namespace WFLHTMLCONVERTOR
             dtNotifications.Columns.Add("UserName", typeof(string));
             dtNotifications.Columns.Add("BodyTemplate", typeof(int));
             dtNotifications.Columns.Add("IS_SEND", typeof(int));
+            dtNotifications.Columns.Add("CREATION_DATE", typeof(DateTime));
 
             dsNotification.Tables.Add(dtNotifications);
         }
@@ -536,6 +538,8 @@ namespace WFLHTMLCONVERTOR
                 StreamReader sr = new StreamReader(response.GetResponseStream());
 
                 string s = sr.ReadToEnd();
+                // Closing the response frees its connection for the next request of the pass.
+                response.Close();
 
                 if (!string.IsNullOrEmpty(s) && s.Split(',').Length == 3)
                 {
@@ -577,7 +581,9 @@ namespace WFLHTMLCONVERTOR
                 {
 
                     StreamReader sr = new StreamReader(response.GetResponseStream());
-                    return sr.ReadToEnd();
+                    string sContent = sr.ReadToEnd();
+                    response.Close();
+                    return sContent;
                 }
             }
             catch (Exception e)
