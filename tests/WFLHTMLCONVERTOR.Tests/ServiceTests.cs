@@ -1,6 +1,9 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
 using MIBERA.Workflow.Configuration;
 using Xunit;
 
@@ -66,6 +69,50 @@ namespace WFLHTMLCONVERTOR.Tests
                 Assert.Equal("1", dicStatuses["2"]);
                 Assert.Equal(1, oHosts.oSmtp.ReceivedEmailCount);
                 Assert.Contains("Send Notification(1)", File.ReadAllText(WebsiteConfig.ErrorLogPath + "ErrorLog.xml"));
+            }
+        }
+
+        /// <summary>
+        /// An SMTP server that answers each message with the refusal of a server that is sent too
+        /// many.
+        /// </summary>
+        static void vRefuseTooManyMessages(TcpListener oListener)
+        {
+            using (TcpClient oClient = oListener.AcceptTcpClient())
+            {
+                StreamReader oReader = new StreamReader(oClient.GetStream());
+                StreamWriter oWriter = new StreamWriter(oClient.GetStream()) { AutoFlush = true, NewLine = "\r\n" };
+                oWriter.WriteLine("220 localhost");
+                for (string sLine = oReader.ReadLine(); sLine != null && !sLine.StartsWith("QUIT"); sLine = oReader.ReadLine())
+                {
+                    if (sLine.StartsWith("DATA"))
+                    {
+                        oWriter.WriteLine("354 go on");
+                        while (oReader.ReadLine() != ".")
+                        {
+                        }
+                        oWriter.WriteLine("452 4.7.0 Too many messages.");
+                    }
+                    else
+                    {
+                        oWriter.WriteLine("250 ok");
+                    }
+                }
+            }
+        }
+
+        [Fact]
+        public void TooManyMessagesRefusal_KeepsStatus7()
+        {
+            using (TestHosts oHosts = new TestHosts(TestHosts.sNotification("1", "jsmith@example.com", "WF1", NotificationBodyTemplate.InitiatorTemplate, "{0}")))
+            {
+                TcpListener oListener = new TcpListener(IPAddress.Loopback, 0);
+                oListener.Start();
+                oHosts.vSet("SmtpPort", ((IPEndPoint)oListener.LocalEndpoint).Port.ToString());
+                Task.Run(() => vRefuseTooManyMessages(oListener));
+
+                Assert.Equal("7", dicRunOnePass(oHosts, 1)["1"]);
+                oListener.Stop();
             }
         }
     }
