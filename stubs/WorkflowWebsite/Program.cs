@@ -98,12 +98,10 @@ namespace WorkflowWebsite
                     {
                         return File.ReadAllText(sForm);
                     }
-                    oResponse.StatusCode = 404;
-                    return "";
-                default:
-                    oResponse.StatusCode = 404;
-                    return "";
+                    break;
             }
+            oResponse.StatusCode = 404;
+            return "";
         }
 
         #endregion
