@@ -23,6 +23,7 @@ namespace WFLHTMLCONVERTOR
         // Timers
         //
         private System.Timers.Timer timer1;
+        private volatile bool bStopped;
         /// <summary>
         /// Static, so every instance of the service shares a single lock around queue processing.
         /// </summary>
@@ -45,12 +46,13 @@ namespace WFLHTMLCONVERTOR
         //
         protected override void OnStart(string[] args)
         {
+            bStopped = false;
             if (MiberaMailMsg.EnableSendMsg)
             {
                 // The timer only starts when sending is enabled. Otherwise the service runs but
                 // never processes the queue.
                 timer1.Enabled = true;
-                File.CreateText(WatcherConfig.WorkflowFormsLocation + "jsmith.txt");
+                File.CreateText(WatcherConfig.WorkflowFormsLocation + "jsmith.txt").Dispose();
             }
         }
 
@@ -60,6 +62,7 @@ namespace WFLHTMLCONVERTOR
 
         protected override void OnStop()
         {
+            bStopped = true;
             timer1.Enabled = false;
             vLogProgress(" stopped");
         }
@@ -124,8 +127,8 @@ namespace WFLHTMLCONVERTOR
                 }
             }
             // Runs after the lock is released, even when the pass failed, because every exception
-            // inside is caught.
-            timer1.Enabled = true;
+            // inside is caught; a stop during the pass leaves the timer off.
+            timer1.Enabled = !bStopped;
         }
 
         /// <summary>

@@ -171,7 +171,7 @@ namespace WFLHTMLCONVERTOR
                 if (MiberaMailMsg.SplitMailBody)
                 {
                     body += MiberaMailMsg.CompanyName
-                         + "<br/><SPAN style=\"font-family:arial; font-size:12px; COLOR: #ff8c00; FONT-WEIGHT: bold\">Sent at : " + DateTime.Now.ToString("dd/MM/yyyy hh:mm:ss tt") + "</p>";
+                         + "<br/><SPAN style=\"font-family:arial; font-size:12px; COLOR: #ff8c00; FONT-WEIGHT: bold\">Sent at : " + DateTime.Now.ToString("dd/MM/yyyy hh:mm:ss tt") + "</SPAN>";
                 }
 
                 body = body ?? "";
@@ -246,7 +246,7 @@ namespace WFLHTMLCONVERTOR
                             " <a style='color: rgb(255, 255, 255); text-decoration: none;' " +
                             " href='" +
                             string.Format(MiberaMailMsg.DummyPageVPathExternal,
-                                              "action="+ HttpUtility.UrlEncode(sa[0]) + "&AT=Approve&CD=" + oNotification.CreationDate +
+                                              "action=approve&AT=" + HttpUtility.UrlEncode(sa[0]) + "&CD=" + oNotification.CreationDate +
                                           "&WFID=" + HttpUtility.UrlEncode(Mibera.Enterprise.Core.Utilities.CRYPTO.Encrypt(oNotification.WorkflowID)) +
                                           "&ACTIVITY=" + HttpUtility.UrlEncode(Mibera.Enterprise.Core.Utilities.CRYPTO.Encrypt(oNotification.ActivityName)) +
                                           "&DOCID=" + HttpUtility.UrlEncode(Mibera.Enterprise.Core.Utilities.CRYPTO.Encrypt(oNotification.DocumentID.ToString())) +
@@ -439,7 +439,7 @@ namespace WFLHTMLCONVERTOR
 
                 body += sDrawAttachments(oNotification.WorkflowID, HttpUtility.UrlEncode(Mibera.Enterprise.Core.Utilities.CRYPTO.Encrypt(oNotification.UserName)));
 
-                message.Body = string.Format(oNotification.Body, body).Replace("&apos;", "'").Replace("<br>", "<br/>");
+                message.Body = oNotification.Body.Replace("{0}", body).Replace("&apos;", "'").Replace("<br>", "<br/>");
 
                 if (MiberaMailMsg.SplitMailBody)
                 {
@@ -516,10 +516,10 @@ namespace WFLHTMLCONVERTOR
             bIsListen = bIsAssign = false;
 
             HTMLConvertor.vLogProgress(string.Format(PageURL,
-                    "action=" + "GetuUserAction" + "&WorkflowID=" + WorkflowID + "&ActivityName=" + ActivityName + "&UserName=" + UserName));
+                    "action=" + "GetuUserAction" + "&WorkflowID=" + HttpUtility.UrlEncode(WorkflowID) + "&ActivityName=" + HttpUtility.UrlEncode(ActivityName) + "&UserName=" + HttpUtility.UrlEncode(UserName)));
 
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(string.Format(PageURL,
-                    "action=" + "GetuUserAction" + "&WorkflowID=" + WorkflowID + "&ActivityName=" + ActivityName + "&UserName=" + UserName));
+                    "action=" + "GetuUserAction" + "&WorkflowID=" + HttpUtility.UrlEncode(WorkflowID) + "&ActivityName=" + HttpUtility.UrlEncode(ActivityName) + "&UserName=" + HttpUtility.UrlEncode(UserName)));
             request.Method = "POST";
             request.ContentType = "text/xml; encoding='utf-8';";
 

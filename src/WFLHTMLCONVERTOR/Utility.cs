@@ -77,7 +77,7 @@ namespace WFLHTMLCONVERTOR
                         }
                     }
                     // The snippet is only built when the cursor returned at least one row.
-                    return "<br/><SPAN style=\"font-family:arial; font-size:12px; COLOR: #ff8c00; FONT-WEIGHT: bold\">Business days count  = " + GetNumberOfWorkingDays(startDateControl, endDateControl).ToString()+" </p>";
+                    return "<br/><SPAN style=\"font-family:arial; font-size:12px; COLOR: #ff8c00; FONT-WEIGHT: bold\">Business days count  = " + GetNumberOfWorkingDays(startDateControl, endDateControl).ToString()+" </SPAN>";
 
                 }
             }

@@ -69,7 +69,7 @@ namespace WFLHTMLCONVERTOR.Tests
                 oHosts.vSetUserAction("WF1", sUserAction);
                 bool bListen = eTemplate == NotificationBodyTemplate.ActionOrNotifiedTemplate && sUserAction.StartsWith("true");
 
-                NotificationQueue.Send(oNotification("WF1", eTemplate, eTemplate == NotificationBodyTemplate.InitiatorTemplate ? "<p>As it is</p>{0}" : "Jane^Request 7^<p>Regards</p>"));
+                NotificationQueue.Send(oNotification("WF1", eTemplate, eTemplate == NotificationBodyTemplate.InitiatorTemplate ? "<p>As it is</p>{0}" : "Jane^Request 7^<p>Regards {HR}</p>"));
 
                 MimeMessage oMail = oHosts.oMail("Request WF1");
                 Assert.Contains(sExpected, oMail.HtmlBody);
@@ -77,6 +77,7 @@ namespace WFLHTMLCONVERTOR.Tests
                 Assert.Equal(bSplitMailBody, oMail.HtmlBody.Contains("<tr><td style='vertical-align:top;'><p>Form of the leave</p>"));
                 Assert.Equal(bListen ? 2 : 0, oMail.BodyParts.Count(p => p.ContentDisposition != null && p.ContentDisposition.Disposition == "inline"));
                 Assert.Equal(bListen, oMail.HtmlBody.Contains("&WFID="));
+                Assert.Equal(bListen && sUserAction.EndsWith("Refuse"), oMail.HtmlBody.Contains("action=approve&AT=Agree&CD="));
                 Assert.DoesNotContain("&WFID=WF1", oMail.HtmlBody);
             }
         }

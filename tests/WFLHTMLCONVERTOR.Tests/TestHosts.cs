@@ -118,11 +118,22 @@ namespace WFLHTMLCONVERTOR.Tests
 
         public static bool bWaitFor(Func<bool> fnDone)
         {
-            for (int i = 0; i < 200 && !fnDone(); i++)
+            for (int i = 0; i < 200; i++)
             {
+                try
+                {
+                    if (fnDone())
+                    {
+                        return true;
+                    }
+                }
+                catch (System.Xml.XmlException)
+                {
+                    // The service was writing the database file.
+                }
                 Thread.Sleep(100);
             }
-            return fnDone();
+            return false;
         }
 
         public void Dispose()
