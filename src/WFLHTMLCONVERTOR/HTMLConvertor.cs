@@ -78,8 +78,6 @@ namespace WFLHTMLCONVERTOR
                 try
                 {
                     NotificationQueue queue = new NotificationQueue();
-                    List<String> notificationsPath = new List<string>();
-                    StringBuilder sb = new StringBuilder();
                     // Each notification is handled in its own try, so one failure is logged and
                     // the loop moves on to the rest.
                     foreach (Notification notification in queue)

@@ -545,7 +545,7 @@ namespace WFLHTMLCONVERTOR
                 {
                     bIsListen = Convert.ToBoolean(s.Split(',')[0]);
                     bIsAssign = Convert.ToBoolean(s.Split(',')[1]);
-                    sActionTitle = Convert.ToString(s.Split(',')[2]);
+                    sActionTitle = s.Split(',')[2];
                 }
             }
         }
@@ -676,9 +676,7 @@ namespace WFLHTMLCONVERTOR
             }
             catch (Exception)
             {
-                StringBuilder sb = new StringBuilder();
-                sb.Append("<p style=\"background:#f1f1f1;font-family:arial; font-size:9pt;padding:4px 4px 4px 7px;font-family:arial;font-size:9pt\">No attachments found.</p>");
-                return sb.ToString();
+                return "<p style=\"background:#f1f1f1;font-family:arial; font-size:9pt;padding:4px 4px 4px 7px;font-family:arial;font-size:9pt\">No attachments found.</p>";
             }
         }
 

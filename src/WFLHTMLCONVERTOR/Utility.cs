@@ -49,8 +49,6 @@ namespace WFLHTMLCONVERTOR
             if (ds.Tables.Count > 0)
             {
                 int numberOfRows = ds.Tables[0].Rows.Count;
-                // Unused by the parsing below, which splits on '/' by hand.
-                var culture = new System.Globalization.CultureInfo("en-US");
                 if (numberOfRows > 0)
                 {
                     DataTable dt = ds.Tables[0];
