@@ -77,26 +77,26 @@ namespace WFLHTMLCONVERTOR
         {
             Notification _objNotification = null;
 
-            for (int iNOtification = 0; iNOtification < (dsNotification.Tables.Count > 0 ? dsNotification.Tables[0].Rows.Count : 0); iNOtification++)
+            for (int iNotification = 0; iNotification < (dsNotification.Tables.Count > 0 ? dsNotification.Tables[0].Rows.Count : 0); iNotification++)
             {
                 _objNotification = new Notification();
 
-                _objNotification.ID = dsNotification.Tables[0].Rows[iNOtification]["ID"].ToString();
-                _objNotification.To = dsNotification.Tables[0].Rows[iNOtification]["To"].ToString();
-                _objNotification.From = dsNotification.Tables[0].Rows[iNOtification]["From"].ToString();
-                _objNotification.ImagePath = dsNotification.Tables[0].Rows[iNOtification]["ImagePath"].ToString();
-                _objNotification.WorkflowID = dsNotification.Tables[0].Rows[iNOtification]["WorkflowID"].ToString();
-                _objNotification.ActivityName = dsNotification.Tables[0].Rows[iNOtification]["ActivityName"].ToString();
+                _objNotification.ID = dsNotification.Tables[0].Rows[iNotification]["ID"].ToString();
+                _objNotification.To = dsNotification.Tables[0].Rows[iNotification]["To"].ToString();
+                _objNotification.From = dsNotification.Tables[0].Rows[iNotification]["From"].ToString();
+                _objNotification.ImagePath = dsNotification.Tables[0].Rows[iNotification]["ImagePath"].ToString();
+                _objNotification.WorkflowID = dsNotification.Tables[0].Rows[iNotification]["WorkflowID"].ToString();
+                _objNotification.ActivityName = dsNotification.Tables[0].Rows[iNotification]["ActivityName"].ToString();
 
-                _objNotification.Subject = dsNotification.Tables[0].Rows[iNOtification]["Subject"].ToString().Replace("&apos;", "'");
-                _objNotification.Body = HttpUtility.HtmlDecode(dsNotification.Tables[0].Rows[iNOtification]["Body"].ToString());
+                _objNotification.Subject = dsNotification.Tables[0].Rows[iNotification]["Subject"].ToString().Replace("&apos;", "'");
+                _objNotification.Body = HttpUtility.HtmlDecode(dsNotification.Tables[0].Rows[iNotification]["Body"].ToString());
 
-                _objNotification.DocumentID = Convert.ToInt32(dsNotification.Tables[0].Rows[iNOtification]["DocumentID"]);
-                _objNotification.UserName = Convert.ToString(dsNotification.Tables[0].Rows[iNOtification]["UserName"]);
+                _objNotification.DocumentID = Convert.ToInt32(dsNotification.Tables[0].Rows[iNotification]["DocumentID"]);
+                _objNotification.UserName = Convert.ToString(dsNotification.Tables[0].Rows[iNotification]["UserName"]);
 
-                _objNotification.BodyTemplate = (NotificationBodyTemplate)Convert.ToInt32(dsNotification.Tables[0].Rows[iNOtification]["BodyTemplate"]);
+                _objNotification.BodyTemplate = (NotificationBodyTemplate)Convert.ToInt32(dsNotification.Tables[0].Rows[iNotification]["BodyTemplate"]);
 
-                _objNotification.CreationDate = Convert.ToDateTime(dsNotification.Tables[0].Rows[iNOtification]["CREATION_DATE"]);
+                _objNotification.CreationDate = Convert.ToDateTime(dsNotification.Tables[0].Rows[iNotification]["CREATION_DATE"]);
 
                 yield return _objNotification;
 
