@@ -183,7 +183,6 @@ namespace WFLHTMLCONVERTOR
             this.timer1.Interval = 5000;
             this.timer1.Elapsed += new System.Timers.ElapsedEventHandler(this.timer1_Elapsed);
 
-            // MainWorker
             this.ServiceName = "Service1";
 
             ((System.ComponentModel.ISupportInitialize)(this.timer1)).EndInit();

@@ -86,7 +86,7 @@ namespace WFLHTMLCONVERTOR
 
         /// <summary>
         /// Counts Monday to Friday days with both ends included. For example, Monday to the
-        /// Wednesday of the next week is 9 days: one full week gives 5, then i = 0..2 adds Mon, Tue
+        /// Wednesday of the next week is 9 days apart: one full week gives 5, then i = 0..2 adds Mon, Tue
         /// and Wed for a total of 8. When stop falls before start, extraDays is negative, the loop
         /// never runs and the weeks term is zero or negative.
         /// </summary>
